@@ -10,7 +10,7 @@ namespace UltimaMilla.Services;
 /// </summary>
 public class ApiService
 {
-    private const string BaseUrl = "https://app.erp-api.example/ApiControlERP/api";
+    private static readonly string BaseUrl = Environment.GetEnvironmentVariable("ULTIMAMILLA_API") ?? "https://app.erp-api.example/ApiControlERP/api";
 
     // HttpClient se reutiliza toda la app (no crear uno por llamada).
     private static readonly HttpClient _http = new() { Timeout = TimeSpan.FromSeconds(60) };
