@@ -16,6 +16,10 @@ public class ApiService
     private static readonly HttpClient _http = new() { Timeout = TimeSpan.FromSeconds(60) };
     private static readonly JsonSerializerOptions _json = new() { PropertyNameCaseInsensitive = true };
 
+    // Un cuerpo vacío se lee como "null", que da la respuesta por defecto.
+    private static async Task<string> LeerAsync(HttpResponseMessage resp)
+        => await resp.Content.ReadAsStringAsync() is { Length: > 0 } json ? json : "null";
+
     /// <summary>
     /// Never throws on an HTTP error status. A non-success reply without its own message gets
     /// "Error" plus the numeric code, e.g. "Error 401". Network failures and timeouts still throw.
@@ -25,7 +29,7 @@ public class ApiService
         var body = new { usuario, pass };
         using var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
         using var resp = await _http.PostAsync($"{BaseUrl}/login", content);
-        var json = await resp.Content.ReadAsStringAsync();
+        var json = await LeerAsync(resp);
 
         // An empty or "null" body gives a default response with Ok false. A body that is not valid
         // JSON throws JsonException.
@@ -48,7 +52,7 @@ public class ApiService
         req.Headers.TryAddWithoutValidation("Authorization", Sesion.Token);
 
         using var resp = await _http.SendAsync(req);
-        var json = await resp.Content.ReadAsStringAsync();
+        var json = await LeerAsync(resp);
         return JsonSerializer.Deserialize<UltimaMillaResponse>(json, _json)
                ?? new UltimaMillaResponse { Mensaje = "Sin respuesta" };
     }
@@ -64,7 +68,7 @@ public class ApiService
         req.Headers.TryAddWithoutValidation("X-Api-Token", Sesion.Token);
 
         using var resp = await _http.SendAsync(req);
-        var json = await resp.Content.ReadAsStringAsync();
+        var json = await LeerAsync(resp);
 
         var result = JsonSerializer.Deserialize<EntregaResponse>(json, _json) ?? new EntregaResponse();
         if (!resp.IsSuccessStatusCode && string.IsNullOrEmpty(result.Mensaje))
@@ -81,7 +85,7 @@ public class ApiService
         req.Headers.TryAddWithoutValidation("Authorization", Sesion.Token);
 
         using var resp = await _http.SendAsync(req);
-        var json = await resp.Content.ReadAsStringAsync();
+        var json = await LeerAsync(resp);
         var result = JsonSerializer.Deserialize<MisEntregasResponse>(json, _json)
                      ?? new MisEntregasResponse { Mensaje = "Sin respuesta" };
         if (!resp.IsSuccessStatusCode && string.IsNullOrEmpty(result.Mensaje))

@@ -17,6 +17,8 @@ public partial class RegistroEntregaPage : ContentPage
     private string _tipDoc = "FAE";
     private bool _documentoOk = false;
     private string _fotoBase64 = string.Empty;
+    // Tipo y número del documento que encontró la última consulta exitosa; es el que se envía.
+    private (string TipDoc, long Numero) _consultado;
 
     // Guarda la dirección raw del documento (con " - ") para armar el destino de la ruta
     private string _direccion = string.Empty;
@@ -153,6 +155,7 @@ public partial class RegistroEntregaPage : ContentPage
         SetCargando(true);
         try
         {
+            var consulta = (_tipDoc, numDoc);
             var resp = await _api.ConsultarDocumentoAsync(_tipDoc, numDoc);
 
             // Only "OK" in the message counts as found; any other text is shown to the driver as
@@ -167,13 +170,14 @@ public partial class RegistroEntregaPage : ContentPage
                 _direccion = resp.Direccion ?? "";
                 DatosFrame.IsVisible = true;
                 _documentoOk = true;
+                _consultado = consulta;
             }
             else
             {
-                // A failed query hides the data and clears the flag, but the previous address
-                // stays, so "Cómo llegar" still routes to the last successful document.
+                // A failed query hides the data, clears the flag and leaves no address to route to.
                 DatosFrame.IsVisible = false;
                 _documentoOk = false;
+                _direccion = string.Empty;
                 await Aviso.Error(resp.Mensaje ?? "No se encontró el documento.");
             }
         }
@@ -233,16 +237,14 @@ public partial class RegistroEntregaPage : ContentPage
             return;
         }
 
-        // Safe to ignore the parse result: _documentoOk is true only after a query that parsed a
-        // positive number, but the entry may have been edited since, so this sends whatever it now
-        // holds, or 0.
-        long.TryParse(NumeroEntry.Text?.Trim(), out long numDoc);
+        // The document found by the query is sent, whatever the entry and type buttons hold now.
+        var (tipDoc, numDoc) = _consultado;
         var recibidoPor = EntregadoAEntry.Text?.Trim() ?? "";
 
         SetCargando(true);
         try
         {
-            var result = await _api.EnviarEntregaAsync(_tipDoc, numDoc, recibidoPor, _fotoBase64);
+            var result = await _api.EnviarEntregaAsync(tipDoc, numDoc, recibidoPor, _fotoBase64);
 
             if (result.Ok)
             {

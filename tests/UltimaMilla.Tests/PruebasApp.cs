@@ -102,4 +102,100 @@ public class PruebasApp
         Assert.False(Vista<Border>("DatosFrame").IsVisible);
         Assert.Contains("» Documento no encontrado", Avisos);
     }
+
+    [Fact]
+    public void Foto_SeMuestraYCancelarConservaLaAnterior()
+    {
+        AbrirRegistro();
+        TomarFoto(ArchivoFoto());
+        var foto = Vista<Image>("FotoPreview").Source;
+        Assert.True(Vista<Border>("FotoFrame").IsVisible);
+
+        TomarFoto("");
+        Assert.True(Vista<Border>("FotoFrame").IsVisible);
+        Assert.Same(foto, Vista<Image>("FotoPreview").Source);
+    }
+
+    [Fact]
+    public void Enviar_RegistraElDocumentoConsultadoAunqueSeEditeLaEntrada()
+    {
+        AbrirRegistro();
+        Hacer("escribir NumeroEntry 1002", "tocar Consultar", "tocar Enviar");
+        Assert.Contains("Toma una foto de la entrega.", Avisos);
+
+        TomarFoto(ArchivoFoto());
+        Hacer("escribir EntregadoAEntry Pedro Soto", "escribir NumeroEntry 3001", "tocar Boleta", "tocar Enviar");
+        Assert.Contains("Entrega registrada correctamente.", Avisos);
+        Assert.Equal("", Vista<Entry>("NumeroEntry").Text);
+        Assert.False(Vista<Border>("FotoFrame").IsVisible);
+        Assert.Equal("Pedro Soto", Servidor.Documentos.Single(d => d is { TipDoc: "FAE", Numero: 1002 }).Entrega?.EntregadoA);
+        Assert.Null(Servidor.Documentos.Single(d => d is { TipDoc: "BLE", Numero: 3001 }).Entrega);
+
+        Hacer("tocar Factura", "escribir NumeroEntry 1002", "tocar Consultar");
+        TomarFoto(ArchivoFoto());
+        Hacer("tocar Enviar");
+        Assert.Contains("» El documento ya fue entregado", Avisos);
+        Assert.Equal("1002", Vista<Entry>("NumeroEntry").Text);
+        Assert.True(Vista<Border>("FotoFrame").IsVisible);
+    }
+
+    [Fact]
+    public void ComoLlegar_AbreMapasOElNavegadorYSinDireccionAvisa()
+    {
+        AbrirRegistro();
+        Hacer("escribir NumeroEntry 1001", "tocar Consultar", "tocar Cómo llegar");
+        Assert.Contains("Mapas: ruta a -33.4314, -70.6093 (Ferretería El Martillo, Driving)", Avisos);
+
+        Hacer("tocar Guía", "tocar Consultar", "tocar Cómo llegar");
+        Assert.Contains("Navegador: https://www.google.com/maps/dir/?api=1&destination=LOS%20AROMOS%2055%2C%20QUILICURA%2C%20SANTIAGO%2C%20Chile&travelmode=driving", Avisos);
+
+        Hacer("escribir NumeroEntry 9999", "tocar Consultar", "tocar Cómo llegar");
+        Assert.Contains("Primero consulta un documento para obtener la dirección.", Avisos);
+    }
+
+    [Fact]
+    public void MisEntregas_ListaLasDelDiaConElTotalDelServidor()
+    {
+        Ingresar("mrojas", "abcd");
+        Hacer("tocar Registrar entrega", "tocar Boleta", "escribir NumeroEntry 3002", "tocar Consultar");
+        TomarFoto(ArchivoFoto());
+        Hacer("escribir EntregadoAEntry Ana", "tocar Enviar", "tocar Volver", "tocar Mis entregas", "tocar Buscar");
+        Assert.EndsWith("Total: 1\n- BLE  N° 3002 | Recibió: Ana", _telefono.Pantalla());
+
+        Hacer("escribir FechaPicker 2020-01-02", "tocar Buscar");
+        Assert.EndsWith("Total: 0", _telefono.Pantalla());
+    }
+
+    [Fact]
+    public void CerrarSesion_VaciaLaSesionYVuelveAlIngreso()
+    {
+        Ingresar();
+        Hacer("tocar Cerrar sesión");
+        Assert.IsType<LoginPage>(_telefono.Actual);
+        Assert.Equal(("", "", ""), (Sesion.Token, Sesion.CodigoUsuario, Sesion.Nombre));
+    }
+
+    [Fact]
+    public void Limpiar_VaciaElFormularioYVolverRegresaAlMenu()
+    {
+        AbrirRegistro();
+        Hacer("escribir NumeroEntry 2001", "tocar Guía", "tocar Consultar", "escribir EntregadoAEntry Ana");
+        TomarFoto(ArchivoFoto());
+        Hacer("tocar Limpiar", "tocar Enviar");
+        Assert.Equal(("", ""), (Vista<Entry>("NumeroEntry").Text, Vista<Entry>("EntregadoAEntry").Text));
+        Assert.False(Vista<Border>("DatosFrame").IsVisible || Vista<Border>("FotoFrame").IsVisible);
+        Assert.Contains("Primero consulta un documento válido.", Avisos);
+
+        Hacer("tocar Volver");
+        Assert.IsType<MenuPage>(_telefono.Actual);
+    }
+
+    [Fact]
+    public void TokenDesconocido_DaLaRespuestaPorDefectoSinErrorDeConexion()
+    {
+        AbrirRegistro();
+        Sesion.Token = "vencido";
+        Hacer("escribir NumeroEntry 1001", "tocar Consultar", "tocar Volver", "tocar Mis entregas", "tocar Buscar");
+        Assert.Equal(["» Sin respuesta", "» Sin respuesta"], Avisos.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+    }
 }
