@@ -27,7 +27,7 @@ namespace UltimaMilla.Telefono
             return new Telefono((Window)app.CreateWindow(null));
         }
 
-        // escribir <x:Name> <texto> | tocar <texto o x:Name del botón>
+        // escribir <x:Name> <texto> | tocar <texto o x:Name del botón> | atrás (el botón del teléfono)
         public void Ejecutar(string linea)
         {
             var partes = linea.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -35,6 +35,7 @@ namespace UltimaMilla.Telefono
             {
                 ["escribir", var nombre, ..] => Escribir(nombre, partes.Length > 2 ? partes[2] : ""),
                 ["tocar", _, ..] => Tocar(linea.Trim()["tocar".Length..].Trim()),
+                ["atrás"] => async () => await Actual.Navigation.PopAsync(),
                 _ => () => Console.WriteLine("Comando desconocido: " + linea),
             };
             if (accion is not null) AsyncContext.Run(accion);
