@@ -58,7 +58,7 @@ namespace UltimaMilla.ErpApi
             {
                 if (!Tokens.ContainsKey(req.Headers.Authorization.ToString())) return Results.Unauthorized();
                 var d = Buscar(td, numero);
-                if (d is null) return Results.Json(new { Mensaje = "Documento no encontrado" }, statusCode: 404);
+                if (d is null) return Rechazo(404, "Documento no encontrado");
                 return Results.Json(new
                 {
                     d.TipDoc, d.Numero, d.RazonSocial, d.Direccion, d.Total, Mensaje = "OK",

@@ -58,8 +58,9 @@ namespace UltimaMilla.Telefono
             return boton is null ? null : boton.SendClicked;
         }
 
-        private static IEnumerable<Element> Vistas(Element e)
-            => ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().SelectMany(h => Vistas(h).Prepend(h));
+        private static IEnumerable<Element> Hijos(Element e) => ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>();
+
+        private static IEnumerable<Element> Vistas(Element e) => Hijos(e).SelectMany(h => Vistas(h).Prepend(h));
 
         public string Pantalla()
         {
@@ -89,7 +90,7 @@ namespace UltimaMilla.Telefono
                     }
                     break;
                 default:
-                    foreach (var h in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>()) Mostrar(h, lineas);
+                    foreach (var h in Hijos(e)) Mostrar(h, lineas);
                     break;
             }
         }
